@@ -1,0 +1,174 @@
+using PelsaRix.Config;
+using System;
+using Newtonsoft.Json;
+using System.IO;
+
+/// <summary>
+/// UTF8以外での保存禁止
+/// </summary>
+class RouterSettings
+{
+    /// <summary>
+    /// The config file is checked at most once every 5 seconds, which limits disk access to one
+    /// look per 5 seconds across all threads.
+    /// </summary>
+    private const int READ_MARGIN_SEC = 5;
+
+    DateTime mLastModifyTime = DateTime.MinValue;
+    DateTime mLastReadTime = DateTime.MinValue;
+
+    static RouterSettings mInstance = null;
+    static object mObject = new object();
+
+    GlobalConfig mConfig = new GlobalConfig();
+    String mConfigFile = "";
+    public static RouterSettings GetInstance()
+    {
+        return GetInstance(String.Empty);
+    }
+
+    /// <summary>
+    /// Double-checked creation; only the path given on the very first call counts, and later paths
+    /// are ignored.
+    /// </summary>
+    public static RouterSettings GetInstance(String path)
+    {
+        if (mInstance == null)
+        {
+            object gate = mObject;
+            System.Threading.Monitor.Enter(gate);
+            try
+            {
+                if (mInstance == null)
+                {
+                    mInstance = new RouterSettings(path);
+                    mInstance.LoadConfig();
+                }
+            }
+            finally { System.Threading.Monitor.Exit(gate); }
+        }
+        return mInstance;
+    }
+
+    private void LoadConfig()
+    {
+        // An explicit path takes priority; otherwise LocalConfig.json next to the assembly, with a
+        // trailing bin folder dropped, is used.
+        if (!String.IsNullOrEmpty(mConfigFile))
+        {
+            return;
+        }
+        mConfigFile = GetAppPath();
+        mConfigFile += "\\LocalConfig.json";
+    }
+
+    String GetAppPath()
+    {
+        string logfilepath = System.Reflection.Assembly.GetAssembly(GetType()).Location;
+        int index = logfilepath.LastIndexOf('\\');
+        if (index != -1)
+        {
+            logfilepath = logfilepath.Substring(0, index);
+        }
+        string logfolder = "\\bin";
+        if (logfilepath.EndsWith(logfolder, StringComparison.OrdinalIgnoreCase))
+        {
+            logfilepath = logfilepath.Substring(0, logfilepath.Length - logfolder.Length);
+        }
+        logfilepath += ResourceStrings.GetString(25738);
+        return logfilepath;
+    }
+
+    private RouterSettings(String path)
+    {
+        mConfigFile = path;
+    }
+
+    // 5秒に一度しか確認しない
+    bool IsReadEnable()
+    {
+        return DateTime.Now > mLastReadTime.AddSeconds(READ_MARGIN_SEC);
+
+    }
+    void CheckConfig()
+    {
+        try
+        {
+            // 5秒に一度しか確認しない
+            if (IsReadEnable() == false)
+            {
+                return;
+            }
+            // The timestamp is set before reading, so a failed read is not retried for another 5
+            // seconds.
+            mLastReadTime = DateTime.Now;
+
+            FileInfo info = new FileInfo(mConfigFile);
+            if (info.Exists == false)
+            {
+                throw new FileNotFoundException();
+            }
+
+            // Reloads only when the file's write time moves forward; restoring an older file is
+            // not picked up.
+            if (info.LastWriteTime <= mLastModifyTime)
+            {
+                return;
+            }
+            LogManager.CurrentLog.LogInfo("ファイルの更新を検知しました");
+
+            // ファイルのタイムスタンプを記録しておく
+            mLastModifyTime = info.LastWriteTime;
+
+            using (FileStream fileStream = new FileStream(mConfigFile, FileMode.Open, FileAccess.Read))
+            {
+                byte[] bytes = new Byte[fileStream.Length];
+                fileStream.Read(bytes, 0, bytes.Length);
+                String jsoncontent = System.Text.Encoding.UTF8.GetString(bytes);
+                fileStream.Close();
+                // A parse failure leaves the previous settings in place, but mLastModifyTime has
+                // already advanced, so the same file is not parsed again.
+                mConfig = JsonConvert.DeserializeObject<GlobalConfig>(jsoncontent);
+                mLastReadTime = DateTime.Now;
+            }
+        }
+        catch (FileNotFoundException ex)
+        {
+            LogManager.CurrentLog.LogException(ex);
+            mLastReadTime = DateTime.Now;
+        }
+        catch (Exception ex)
+        {
+            LogManager.CurrentLog.LogException(ex);
+        }
+    }
+
+    /// <summary>
+    /// Each getter holds the lock while refreshing, so no caller sees a half-replaced mConfig.
+    /// </summary>
+    public String GetLicenseCode()
+    {
+        object gate = mObject;
+        System.Threading.Monitor.Enter(gate);
+        try
+        {
+            CheckConfig();
+            return mConfig.LicenseCode;
+        }
+        finally { System.Threading.Monitor.Exit(gate); }
+    }
+
+    public RouterLogLevel GetLogLevel()
+    {
+        object gate = mObject;
+        System.Threading.Monitor.Enter(gate);
+        try
+        {
+            CheckConfig();
+            return mConfig.LogLevel;
+        }
+        finally { System.Threading.Monitor.Exit(gate); }
+    }
+
+
+}
