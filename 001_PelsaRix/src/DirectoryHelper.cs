@@ -8,7 +8,7 @@ using System.Text;
 /// <summary>
 /// Builds LDAP and Global Catalog paths and runs single or multiple directory searches.
 /// </summary>
-class DirectoryHelper
+partial class DirectoryHelper
 {
     public static SearchResult FindEntry(String path, String filter, String[] propertiesToLoad)
     {

@@ -8,7 +8,7 @@ using System.Threading;
 /// Owns the per-thread log writers, keyed by managed thread id; a single lock guards the table and
 /// all file writes.
 /// </summary>
-class LogManager
+partial class LogManager
 {
     static Dictionary<int, ThreadLogWriter> mLoggebleList = new Dictionary<int, ThreadLogWriter>();
 

@@ -125,7 +125,7 @@ class RouterEvaluator
             }
         }
 
-        LogManager.CurrentLog.WriteInformation(s.ToString());
+        LogManager.CurrentLog.LogInfo(s.ToString());
     }
 
     /// <summary>
@@ -278,7 +278,7 @@ class RouterEvaluator
     private bool _isMatchSubject(RouterRule r)
     {
         // No limit, or an empty pattern list, accepts every subject, even under SubjectIsNull.
-        if (r.SubjectCondition == SubjectConditions.MailNoLimit) return true;
+        if (r.SubjectCondition == SubjectConditions.NoneSubjectPolicy) return true;
         if (r.SubjectPatternList.Count == 0)
         {
             return true;
@@ -369,7 +369,7 @@ class RouterEvaluator
     {
         // An empty pattern list passes every message, except for the two organization conditions,
         // which use no list and must still query the directory.
-        if (r.RecipientCondition == RecipientConditions.MailNoLimit) return true;
+        if (r.RecipientCondition == RecipientConditions.NoneRecipientPolicy) return true;
         if (r.RecipientPatternList.Count == 0 && r.RecipientCondition != RecipientConditions.SentToInOrganization && r.RecipientCondition != RecipientConditions.SentToNotInOrganization)
         {
             return true;
@@ -476,7 +476,7 @@ class RouterEvaluator
         }
 
         // No limit, or an empty group list, accepts any sender without a directory query.
-        if (r.SenderGroupCondition == GroupConditions.SenderNoLimit || r.SenderGroupList.Count == 0)
+        if (r.SenderGroupCondition == GroupConditions.NoneGroupPolicy || r.SenderGroupList.Count == 0)
         {
             return true;
         }
@@ -512,7 +512,7 @@ class RouterEvaluator
         }
         catch (Exception e)
         {
-            LogManager.CurrentLog.WriteError(e);
+            LogManager.CurrentLog.LogException(e);
 
             return false;
         }
@@ -653,7 +653,7 @@ class RouterEvaluator
         }
         catch (Exception e)
         {
-            LogManager.CurrentLog.WriteError(e);
+            LogManager.CurrentLog.LogException(e);
 
             return false;
         }
@@ -701,7 +701,7 @@ class RouterEvaluator
         }
         catch (Exception e)
         {
-            LogManager.CurrentLog.WriteError(e);
+            LogManager.CurrentLog.LogException(e);
 
             return false;
         }
@@ -776,7 +776,7 @@ class RouterEvaluator
 
         // No limit, or an empty list, passes. With a list but no headers, the message fails every
         // header condition.
-        if (r.HeaderCondition == HeaderConditions.MailNoLimit || r.HeaderContainsList.Count == 0) return true;
+        if (r.HeaderCondition == HeaderConditions.Any || r.HeaderContainsList.Count == 0) return true;
 
         if (this.m_MailHeaders == null) return false;
 

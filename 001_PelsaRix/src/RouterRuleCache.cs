@@ -163,7 +163,7 @@ class RouterRuleCache
             // the rule list empty.
             this._routerRules.Clear(); // 更新规则时，清除旧规则
 
-            LogManager.CurrentLog.WriteInformation(ss);
+            LogManager.CurrentLog.LogInfo(ss);
 
             RouterRule[] rrule = JsonConvert.DeserializeObject<RouterRule[]>(ss);
             LogManager.CurrentLog.WriteVerbose(string.Format("load rules count {0}.", (rrule == null) ? 0 : rrule.Length));
@@ -185,7 +185,7 @@ class RouterRuleCache
         }
         catch (Exception e)
         {
-            LogManager.CurrentLog.WriteError(e);
+            LogManager.CurrentLog.LogException(e);
         }
         finally
         {

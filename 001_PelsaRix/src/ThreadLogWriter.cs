@@ -76,6 +76,11 @@ class ThreadLogWriter
         WriteLog(ResourceStrings.GetString(25817), msg);
     }
 
+    public void WriteVerbose(String msg)
+    {
+        WriteLog("Verbose", msg);
+    }
+
     public void LogWarning(String msg)
     {
         WriteLog(ResourceStrings.GetString(25744), msg);

@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// アドレスのパターンマッチングを行う
 /// </summary>
-class WildcardMatcher
+partial class WildcardMatcher
 {
     /// <summary>
     /// ワイルドカードでマッチングする(アスタリスク * クエスチョン ?)。大文字小文字を区別
@@ -81,25 +81,25 @@ class WildcardMatcher
             return false;
         }
 
-        PatternCursor pattern_p = (PatternCursor)pattern;
-        PatternCursor str_p = (PatternCursor)target;
+        CharCursor pattern_p = (CharCursor)pattern;
+        CharCursor str_p = (CharCursor)target;
 
-        PatternCursor pattern_next = null;
-        PatternCursor str_next = str_p;
-        while (str_p.TChar != 0)
+        CharCursor pattern_next = null;
+        CharCursor str_next = str_p;
+        while (str_p.Current != 0)
         {
-            if (pattern_p.TChar == '?' ||
-                IsEqual(pattern_p.TChar, str_p.TChar, matchCase))
+            if (pattern_p.Current == '?' ||
+                IsEqual(pattern_p.Current, str_p.Current, matchCase))
             {
                 ++str_p;
                 ++pattern_p;
                 continue;
             }
-            else if (pattern_p.TChar == '*')
+            else if (pattern_p.Current == '*')
             {
                 // Records the place just after '*' so that a later mismatch can backtrack, letting
                 // '*' absorb one more character.
-                pattern_next = pattern_p.Next();
+                pattern_next = pattern_p.Clone();
                 ++pattern_p;
                 str_next = str_p;
                 continue;
@@ -108,7 +108,7 @@ class WildcardMatcher
             {
                 pattern_p = pattern_next + 1;
                 ++str_next;
-                str_p = str_next.Next();
+                str_p = str_next.Clone();
                 continue;
             }
             else
@@ -118,8 +118,8 @@ class WildcardMatcher
         }
 
         // Trailing '*' characters match empty input, so "a*" matches "a".
-        for (; pattern_p.TChar == '*'; ++pattern_p) ;
+        for (; pattern_p.Current == '*'; ++pattern_p) ;
 
-        return (pattern_p.TChar == '\0');
+        return (pattern_p.Current == '\0');
     }
 }

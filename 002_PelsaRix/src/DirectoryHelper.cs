@@ -7,7 +7,7 @@ using System.DirectoryServices;
 
 using PelsaRix.Config;
 
-internal class DirectoryHelper
+internal partial class DirectoryHelper
 {
     #region Methods
 
@@ -53,7 +53,7 @@ internal class DirectoryHelper
     /// <returns></returns>
     public static SearchResult FindOneEntry(string root, string filter, string[] properties)
     {
-        LogManager.Current.co(string.Format("Start dc query: {0}, filter={1}", root, filter));
+        LogManager.Current.LogVerbose(string.Format("Start dc query: {0}, filter={1}", root, filter));
         using (DirectoryEntry rootEntry = new DirectoryEntry(root))
         using (DirectorySearcher objSearcher = new DirectorySearcher(
                                    rootEntry,  //search root 
@@ -70,30 +70,6 @@ internal class DirectoryHelper
             return objSearcher.FindOne();
         }
     }
-    /// <summary>
-    /// Finds all entries below the root that match the filter.
-    /// </summary>
-    /// <param name="root">the LDAP rootpath</param>
-    /// <param name="filter">the query string</param>
-    /// <param name="properties">the property names to load, or null.</param>
-    /// <returns></returns>
-    public static SearchResultCollection FindAllEntries(string root, string filter, string[] properties)
-    {
-        using (DirectoryEntry rootEntry = new DirectoryEntry(root))
-        using (DirectorySearcher objSearcher = new DirectorySearcher(
-                                   rootEntry,  //search root 
-                                   filter))
-        {
-            if (properties != null)
-            {
-                objSearcher.PropertiesToLoad.AddRange(properties);
-            }
-            // The returned collection outlives the searcher and entry disposed here, and the
-            // caller owns disposing it.
-            return objSearcher.FindAll();
-        }
-    }
-
 
     public static string BuildExchangeConnectorsPath(string ldapServerName, bool isUseDistinguishedName, string defaultBaseDN)
     {
@@ -115,30 +91,6 @@ internal class DirectoryHelper
         string strADsDomainDN = ToDomainDistinguishedName(GetLocalDomainName());
         return string.Format("{0}CN=Microsoft Exchange,CN=Services,CN=Configuration,{1}", LDAPBasePath, strADsDomainDN);
     }
-
-    /// <summary>
-    /// Same rules as BuildExchangeConnectorsPath but pointing at the domain root instead of the
-    /// Exchange configuration container.
-    /// </summary>
-    public static string BuildLdapPath(string ldapServerName, bool isUseDistinguishedName, string defaultBaseDN)
-    {
-        string LDAPBasePath = "LDAP://";
-        if (!string.IsNullOrEmpty(ldapServerName))
-            LDAPBasePath += string.Format("{0}/", ldapServerName);
-
-        if (isUseDistinguishedName)
-        {
-            if (string.Compare(defaultBaseDN, 0, LDAPBasePath, 0, LDAPBasePath.Length, true) == 0)
-            {
-                return defaultBaseDN;
-            }
-            return string.Format("{0}{1}", LDAPBasePath, defaultBaseDN);
-        }
-
-        string strADsDomainDN = ToDomainDistinguishedName(GetLocalDomainName());
-        return string.Format("{0}{1}", LDAPBasePath, strADsDomainDN);
-    }
-
 
     /// <summary>
     /// returns the ldap path stored in the rule.

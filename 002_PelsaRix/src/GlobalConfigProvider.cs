@@ -87,7 +87,7 @@ class GlobalConfigProvider
                 return;
             }
 
-            LogManager.Current.co("Global configuration file updated, refresh");
+            LogManager.Current.LogVerbose("Global configuration file updated, refresh");
             lastWriteTime = fileInfo.LastWriteTime;
             using (FileStream fileStream = new FileStream(configPath, FileMode.Open, FileAccess.Read))
             {
@@ -95,19 +95,19 @@ class GlobalConfigProvider
                 fileStream.Read(buffer, 0, buffer.Length);
                 string content = Encoding.UTF8.GetString(buffer);
                 fileStream.Close();
-                LogManager.Current.cp(content);
+                LogManager.Current.LogInfo(content);
                 config = JsonConvert.DeserializeObject<GlobalConfig>(content);
                 lastCheckTime = DateTime.Now;
             }
         }
         catch (FileNotFoundException ex)
         {
-            LogManager.Current.cs(ex);
+            LogManager.Current.LogException(ex);
             lastCheckTime = DateTime.Now;
         }
         catch (Exception ex2)
         {
-            LogManager.Current.cs(ex2);
+            LogManager.Current.LogException(ex2);
         }
     }
     public string GetLicenseCode()

@@ -4,7 +4,7 @@ using System;
 /// Wildcard matcher where '*' matches any run of characters, including none, and '?' matches
 /// exactly one character.
 /// </summary>
-internal class WildcardMatcher
+internal partial class WildcardMatcher
 {
     #region Methods
 

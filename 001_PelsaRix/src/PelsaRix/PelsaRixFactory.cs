@@ -51,12 +51,12 @@ namespace PelsaRix
                 // ライセンス認証
                 LogManager.CurrentLog.LogInfo("ライセンス認証");
                 LicenseValidator lm = new LicenseValidator();
-                // A failed check only logs and calls AuthLicense; routing continues afterwards
-                // whatever AuthLicense does, unless it throws.
-                if (lm.ChecKLicense(licenseCode) == false)
+                // A failed check only logs and calls CheckAssemblyDate; routing continues afterwards
+                // whatever CheckAssemblyDate does, unless it throws.
+                if (lm.ValidateLicenseCode(licenseCode) == false)
                 {
                     LogManager.CurrentLog.LogInfo("ライセンス認証 失敗");
-                    lm.AuthLicense();
+                    lm.CheckAssemblyDate();
                 }
 
                 RouterRuleCache rrm = RouterRuleCache.GetInstance();
@@ -263,8 +263,8 @@ namespace PelsaRix
                             LogManager.CurrentLog.LogInfo(String.Format(" この受信者はターゲットです {0}", recipientAddress));
                         }
                         break;
-                    case RecipientConditions.AllRecipients:
-                    // AllRecipients and any unknown condition both fall back to the
+                    case RecipientConditions.NoneRecipientPolicy:
+                    // NoneRecipientPolicy and any unknown condition both fall back to the
                     // External/Unknown recipient-type test.
                     default:
                         if (IsInList(recipient))

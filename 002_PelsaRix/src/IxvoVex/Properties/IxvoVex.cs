@@ -324,7 +324,7 @@ internal class SessionLog
 	private bool hasWarning;
 }
 
-internal class LogManager
+internal partial class LogManager
 {
 	private static Dictionary<int, SessionLog> sessions;
 
