@@ -33,3 +33,4 @@ using System.Runtime.InteropServices;
 [assembly: AssemblyVersion("1.1.0.7")]
 [assembly: AssemblyFileVersion("1.1.0.7")]
 [assembly: InternalsVisibleTo("PelsaRix.Tests")]
+[assembly: InternalsVisibleTo("RouteMessage")]

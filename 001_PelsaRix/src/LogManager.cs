@@ -217,7 +217,7 @@ partial class LogManager
 
     /// <summary>
     /// The log folder sits next to the assembly's folder, or next to its parent if that folder is
-    /// named bin, e.g. C:\X\bin\a.dll gives C:\X\log.
+    /// named bin, e.g. C:\X\bin\a.dll gives C:\X\log\.
     /// </summary>
     static String GetLogFilePath()
     {
@@ -232,9 +232,7 @@ partial class LogManager
         {
             logfilepath = logfilepath.Substring(0, logfilepath.Length - logfolder.Length);
         }
-        // No separator is added after "log", so file names are joined straight on, e.g.
-        // logerror.txt20240305.log.
-        logfilepath += "\\log";
+        logfilepath += "\\log\\";
         return logfilepath;
     }
 }

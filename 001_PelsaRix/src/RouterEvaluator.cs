@@ -114,8 +114,6 @@ class RouterEvaluator
         }
         s.Append(']');
 
-        // The header block opens with a brace but is never closed; keep this in mind if the log is
-        // parsed.
         s.Append("\r\n{\r\n");
         if (this.m_MailHeaders != null)
         {
@@ -124,6 +122,7 @@ class RouterEvaluator
                 s.Append(string.Format("{0}: [{1}];\r\n", h.Name, h.Value));
             }
         }
+        s.Append('}');
 
         LogManager.CurrentLog.LogInfo(s.ToString());
     }

@@ -137,10 +137,6 @@ class ThreadLogWriter
         mOpenHeader = true;
     }
 
-    /// <summary>
-    /// WriteLine adds no line break, so the dash line and the empty string after it run straight
-    /// into the following text.
-    /// </summary>
     void WriteDashLine(int num = 76)
     {
         string header = new string('=', num);
@@ -189,7 +185,7 @@ class ThreadLogWriter
 
     void WriteLine(String data)
     {
-        Write(System.Text.Encoding.UTF8.GetBytes(data));
+        Write(System.Text.Encoding.UTF8.GetBytes(data + "\r\n"));
     }
 
     void Write(byte[] data)

@@ -41,7 +41,7 @@ partial class WildcardMatcher
     public static bool IsDomainMatch(String smtpAddress, String pattern)
     {
         pattern = pattern.Trim('@');
-        pattern = String.Format("@{0}", pattern);
+        pattern = String.Format("*@{0}", pattern);
         return IsWildcardMatch(smtpAddress, pattern);
     }
 

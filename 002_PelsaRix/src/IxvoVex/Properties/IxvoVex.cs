@@ -573,7 +573,6 @@ internal class CharCursor
 	}
 	public static CharCursor operator ++(CharCursor p)
 	{
-		p.position += 1;
-		return p;
+		return p + 1;
 	}
 }
