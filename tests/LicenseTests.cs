@@ -1,3 +1,4 @@
+using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using Xunit;
@@ -27,5 +28,14 @@ public class LicenseTests
             Assert.Equal(md5.ComputeHash(empty), HashUtility.gl(empty));
             Assert.Equal(md5.ComputeHash(longer), HashUtility.gl(longer));
         }
+    }
+
+    [Fact]
+    public void TrialRunsTwentyFiveDaysFromTheAssemblysWriteTime()
+    {
+        LicenseValidator validator = new LicenseValidator();
+        validator.CheckAssemblyDate();
+        Assert.Equal(File.GetLastWriteTime(typeof(LicenseValidator).Assembly.Location).AddDays(25), validator.GetExpiryDate());
+        Assert.False(validator.IsExpired());
     }
 }
