@@ -85,7 +85,7 @@ internal class ConnectorRouteReader
                     string _connectorDisplayName = null;
                     // Only the first routingList value is read, so a connector with several
                     // address spaces yields a single entry.
-                    if (eachMatchingObject.Properties["cn"].Count > 0 && eachMatchingObject.Properties["routingList"].Count > 0)
+                    if (eachMatchingObject.Properties["cn"].Count > 0 && eachMatchingObject.Properties.Contains("routingList"))
                     {
                         _connectorDisplayName = eachMatchingObject.Properties["cn"][0].ToString();
                         // "smtp:@domain;100" becomes "@domain": the text after the first ':' and
