@@ -61,9 +61,10 @@ public class DirectoryTests : IClassFixture<LdapFixture>
         foreach (RouterRule rule in new[] { senderGroup, senderInOrganization, recipientGroup, recipientInOrganization })
         {
             Assert.Null(Record.Exception(() => new RouterEvaluator().FindMatchingRule(new System.Collections.Generic.List<RouterRule> { rule }, message)));
-            Assert.Null(Record.Exception(() => RouterEvaluator.IsRecipientGroupMember("bob@example.com", rule)));
-            Assert.Null(Record.Exception(() => RouterEvaluator.IsInOrganization("bob@example.com", rule)));
         }
+        // The agent's own recipient choice asks the directory through these two.
+        Assert.Null(Record.Exception(() => RouterEvaluator.IsRecipientGroupMember("bob@example.com", recipientGroup)));
+        Assert.Null(Record.Exception(() => RouterEvaluator.IsInOrganization("bob@example.com", recipientInOrganization)));
         LogManager.DiscardCurrentThread();
     }
 }

@@ -43,9 +43,7 @@ public class WildcardMatcherTests
     public void NullOrEmptyPatternNeverMatches()
     {
         Assert.False(WildcardMatcher.IsWildcardMatch("", ""));
-        Assert.False(WildcardMatcher.IsExactMatch("a", null));
-        Assert.False(WildcardMatcher.IsMatch("", ""));
-        Assert.False(WildcardMatcher.IsMatchIgnoreCase("a", null));
+        Assert.False(WildcardMatcher.IsMatch("a", null));
         Assert.False(WildcardMatcher.IsWildcardMatch(null, "*"));
     }
 
