@@ -97,6 +97,11 @@ public class AgentTests
         Assert.DoesNotContain(dropped, LogTests.ErrorLogText());
 
         // A settings file gone missing is logged as an error, so the log is kept again.
+        // A blank file holds no settings: the defaults hold.
+        File.WriteAllText(files.SettingsFile, "");
+        FilesFixture.WaitForReread();
+        Assert.Equal(RouterLogLevel.OnlyError, settings.GetLogLevel());
+
         File.Delete(files.SettingsFile);
         FilesFixture.WaitForReread();
         string afterError = "error-" + Guid.NewGuid();
@@ -113,15 +118,23 @@ public class AgentTests
         Assert.Equal("route", cache.GetMatchingRule(message).Uid);
         Assert.False(cache.HasRecipientConditions());
 
-        File.WriteAllText(files.RulesFile, "[ { \"Uid\": \"listed\", \"RecipientCondition\": \"OneOfRecipientInList\", \"RecipientPatternList\": [ \"*@partner.example.org\" ] } ]");
+        const string listed = "[ { \"Uid\": \"listed\", \"RecipientCondition\": \"OneOfRecipientInList\", \"RecipientPatternList\": [ \"*@partner.example.org\" ] } ]";
+        File.WriteAllText(files.RulesFile, listed);
         FilesFixture.WaitForReread();
         Assert.Equal("listed", cache.GetMatchingRule(message).Uid);
         Assert.True(cache.HasRecipientConditions());
 
+        DateTime written = File.GetLastWriteTime(files.RulesFile);
         File.Delete(files.RulesFile);
         FilesFixture.WaitForReread();
         Assert.Null(cache.GetMatchingRule(message));
         Assert.False(cache.HasRecipientConditions());
+
+        // Restored as it was, with its old write time, the file is read again.
+        File.WriteAllText(files.RulesFile, listed);
+        File.SetLastWriteTime(files.RulesFile, written);
+        FilesFixture.WaitForReread();
+        Assert.Equal("listed", cache.GetMatchingRule(message).Uid);
 
         File.WriteAllText(files.RulesFile, "[ { \"Uid\": ");
         FilesFixture.WaitForReread();

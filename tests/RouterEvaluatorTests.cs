@@ -78,6 +78,8 @@ public class RouterEvaluatorTests
         Assert.False(Passes(notIn, Figures));
         Assert.False(Passes(isNull, Figures));
         Assert.True(Passes(isNull, "From: alice@example.com\r\n\r\n"));
+        isNull.SubjectPatternList.Clear();
+        Assert.False(Passes(isNull, Figures));
     }
 
     [Fact]

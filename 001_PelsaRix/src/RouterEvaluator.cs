@@ -276,9 +276,10 @@ class RouterEvaluator
     /// <returns>是/否</returns>
     private bool _isMatchSubject(RouterRule r)
     {
-        // No limit, or an empty pattern list, accepts every subject, even under SubjectIsNull.
+        // No limit, or an empty pattern list, accepts every subject, except under SubjectIsNull,
+        // which uses no list.
         if (r.SubjectCondition == SubjectConditions.NoneSubjectPolicy) return true;
-        if (r.SubjectPatternList.Count == 0)
+        if (r.SubjectPatternList.Count == 0 && r.SubjectCondition != SubjectConditions.SubjectIsNull)
         {
             return true;
         }
@@ -415,9 +416,7 @@ class RouterEvaluator
 
                 case RecipientConditions.SentToOneOfGroup:
                     c = _isMemberOfExchangeGroup(ar, r);
-                    // Setting b to false means only the first recipient is ever checked against
-                    // the groups.
-                    b = false;
+                    b = !c;
                     break;
 
                 case RecipientConditions.AllRecipientNotInList:
@@ -497,16 +496,21 @@ class RouterEvaluator
             string sdp = DirectoryHelper.GetRuleLdapPath(r);
             string sdf = string.Format(ResourceStrings.GetString(26757), _escapeLdapFilterValue(this.m_MailFrom));
             SearchResult ds = DirectoryHelper.FindEntry(sdp, sdf, new string[] { ResourceStrings.GetString(26745) });
-            // A sender not found in the directory fails every group condition, the negated ones
-            // included, because the method returns false before the switch.
-            if (ds == null) return false;
-
-            ResultPropertyValueCollection pmg = ds.Properties[ResourceStrings.GetString(26690)];
-
-            mygs = new string[pmg.Count];
-            for (int j = 0; j < mygs.Length; ++j)
+            // A sender not found in the directory is in none of the groups, so only the negated
+            // conditions pass.
+            if (ds == null)
             {
-                mygs[j] = pmg[j].ToString();
+                mygs = new string[0];
+            }
+            else
+            {
+                ResultPropertyValueCollection pmg = ds.Properties[ResourceStrings.GetString(26690)];
+
+                mygs = new string[pmg.Count];
+                for (int j = 0; j < mygs.Length; ++j)
+                {
+                    mygs[j] = pmg[j].ToString();
+                }
             }
         }
         catch (Exception e)

@@ -179,8 +179,9 @@ class RouterRuleCache
         {
             // 找不到规则文件表示没有规则
             this._routerRules.Clear();
-            // A missing file means no rules; the file is checked again only after the interval has
-            // passed.
+            // A missing file means no rules, and the file is read again when it comes back, even
+            // with its old write time; it is checked again only after the interval has passed.
+            this._lastLoadConfigTime = DateTime.MinValue;
             this._lastLoadConfigTick = DateTime.Now; // 更新TICK
         }
         catch (Exception e)

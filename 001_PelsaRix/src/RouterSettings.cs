@@ -128,7 +128,8 @@ class RouterSettings
                 fileStream.Close();
                 // A parse failure leaves the previous settings in place, but mLastModifyTime has
                 // already advanced, so the same file is not parsed again.
-                mConfig = JsonConvert.DeserializeObject<GlobalConfig>(jsoncontent);
+                // A blank file holds no settings, so the defaults hold.
+                mConfig = JsonConvert.DeserializeObject<GlobalConfig>(jsoncontent) ?? new GlobalConfig();
                 mLastReadTime = DateTime.Now;
             }
         }

@@ -88,8 +88,8 @@ partial class WildcardMatcher
         CharCursor str_next = str_p;
         while (str_p.Current != 0)
         {
-            if (pattern_p.Current == '?' ||
-                IsEqual(pattern_p.Current, str_p.Current, matchCase))
+            if (pattern_p.Current != '*' && (pattern_p.Current == '?' ||
+                IsEqual(pattern_p.Current, str_p.Current, matchCase)))
             {
                 ++str_p;
                 ++pattern_p;
