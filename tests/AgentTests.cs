@@ -160,5 +160,9 @@ public class AgentTests
         FilesFixture.WaitForReread();
         Assert.Equal("XYZ", provider.GetLicenseCode());
         Assert.Equal(RouterLogLevel.FullDebug, provider.GetLogLevel());
+
+        File.WriteAllText(files.GlobalFile, "");
+        FilesFixture.WaitForReread();
+        Assert.Equal(RouterLogLevel.OnlyError, provider.GetLogLevel());
     }
 }

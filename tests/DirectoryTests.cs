@@ -86,7 +86,8 @@ public class DirectoryPathTests
 
         Assert.Equal("ldap://DC1.example.com/DC=x", DirectoryHelper.BuildLdapPath("dc1.example.com", true, "ldap://DC1.example.com/DC=x"));
         Assert.Equal("gc://DC1.example.com/DC=x", DirectoryHelper.BuildGlobalCatalogPath("dc1.example.com", true, "gc://DC1.example.com/DC=x"));
-        Assert.Equal("LDAP://dc1.example.com/CN=x", DirectoryHelper.BuildExchangeConnectorsPath("dc1.example.com", true, "LDAP://dc1.example.com/CN=x"));
+        Assert.Equal("LDAP://dc1.example.com/CN=Microsoft Exchange,CN=Services,CN=Configuration,DC=x",
+            DirectoryHelper.BuildExchangeConnectorsPath("dc1.example.com", true, "LDAP://dc1.example.com/DC=x"));
         rule.LdapRootDistinguishedName = "LDAP://dc1.example.com/DC=x";
         Assert.Equal("LDAP://dc1.example.com/DC=x", DirectoryHelper.GetRuleLdapPath(rule));
         Assert.Equal("LDAP://dc1.example.com/DC=x", DirectoryHelper.BuildLdapPathFromRule(rule));

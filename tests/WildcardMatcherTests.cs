@@ -11,6 +11,9 @@ public class WildcardMatcherTests
         Assert.True(WildcardMatcher.IsMatchIgnoreCase("xaxab", "*A*B"));
         Assert.False(WildcardMatcher.IsWildcardMatch("aac", "*ab"));
         Assert.False(WildcardMatcher.IsMatch("aac", "*ab"));
+        // A star in the text is still taken by a star of the pattern.
+        Assert.True(WildcardMatcher.IsWildcardMatch("**urgent", "*urgent"));
+        Assert.True(WildcardMatcher.ContainsText("**urgent**", "urgent"));
     }
 
     [Fact]

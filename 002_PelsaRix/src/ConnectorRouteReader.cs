@@ -73,9 +73,7 @@ internal class ConnectorRouteReader
             try
             {
                 //find all connectors
-                SearchResultCollection allMatchingObjects = _objSearcher.FindAll();
-
-
+                using (SearchResultCollection allMatchingObjects = _objSearcher.FindAll())
                 //loop through the collection 
                 for (int _index = 0; _index < allMatchingObjects.Count; _index++)
                 {

@@ -79,9 +79,11 @@ internal partial class DirectoryHelper
 
         if (isUseDistinguishedName)
         {
+            // A base DN given with the scheme and server prefix loses it, so the container is
+            // still put in front of the DN.
             if (string.Compare(defaultBaseDN, 0, LDAPBasePath, 0, LDAPBasePath.Length, true) == 0)
             {
-                return defaultBaseDN;
+                defaultBaseDN = defaultBaseDN.Substring(LDAPBasePath.Length);
             }
             return string.Format("{0}CN=Microsoft Exchange,CN=Services,CN=Configuration,{1}", LDAPBasePath, defaultBaseDN);
         }

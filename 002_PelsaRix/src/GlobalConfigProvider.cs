@@ -96,7 +96,7 @@ class GlobalConfigProvider
                 string content = Encoding.UTF8.GetString(buffer);
                 fileStream.Close();
                 LogManager.Current.LogInfo(content);
-                config = JsonConvert.DeserializeObject<GlobalConfig>(content);
+                config = JsonConvert.DeserializeObject<GlobalConfig>(content) ?? new GlobalConfig();
                 lastCheckTime = DateTime.Now;
             }
         }

@@ -87,8 +87,9 @@ internal partial class WildcardMatcher
         // inside the text also ends matching early.
         while (text.Current != '\0')
         {
-            // A '?' in the pattern moves past one text character whatever that character is.
-            if (pointer.Current == '?' || CharEquals(pointer.Current, text.Current, s))
+            // A '?' in the pattern moves past one text character whatever that character is; a '*'
+            // is always a wildcard, even against a '*' in the text.
+            if (pointer.Current != '*' && (pointer.Current == '?' || CharEquals(pointer.Current, text.Current, s)))
             {
                 text++;
                 pointer++;
