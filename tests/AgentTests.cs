@@ -96,12 +96,12 @@ public class AgentTests
         Raise(dropped, "dave@elsewhere.example.net");
         Assert.DoesNotContain(dropped, LogTests.ErrorLogText());
 
-        // A settings file gone missing is logged as an error, so the log is kept again.
         // A blank file holds no settings: the defaults hold.
         File.WriteAllText(files.SettingsFile, "");
         FilesFixture.WaitForReread();
         Assert.Equal(RouterLogLevel.OnlyError, settings.GetLogLevel());
 
+        // A settings file gone missing is logged as an error, so the log is kept again.
         File.Delete(files.SettingsFile);
         FilesFixture.WaitForReread();
         string afterError = "error-" + Guid.NewGuid();
