@@ -17,8 +17,7 @@ internal class CharCursor
 	public char Current
 	{
 		get {
-				bool flag = this.position == this.text.Length;
-				if (flag) return '\0';
+				if (this.position == this.text.Length) return '\0';
 				return this.text[this.position];
 			}
 	}

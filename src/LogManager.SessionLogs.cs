@@ -27,14 +27,11 @@ internal partial class LogManager
 	{
 		get
 		{
-			object obj = LogManager.syncRoot;
-			SessionLog result;
-			lock (obj)
+			lock (LogManager.syncRoot)
 			{
 				SessionLog session = null;
 				int managedThreadId = Thread.CurrentThread.ManagedThreadId;
-				bool flag = LogManager.sessions.ContainsKey(managedThreadId);
-				if (flag)
+				if (LogManager.sessions.ContainsKey(managedThreadId))
 				{
 					session = LogManager.sessions[managedThreadId];
 				}
@@ -43,16 +40,14 @@ internal partial class LogManager
 					session = new SessionLog(managedThreadId);
 					LogManager.sessions[managedThreadId] = session;
 				}
-				result = session;
+				return session;
 			}
-			return result;
 		}
 	}
 
 	public static void Commit(SessionLog session)
 	{
-		object obj = LogManager.syncRoot;
-		lock (obj)
+		lock (LogManager.syncRoot)
 		{
 			LogManager.CommitLocked(session);
 		}
@@ -66,12 +61,10 @@ internal partial class LogManager
 
 	public static void CommitCurrent()
 	{
-		object obj = LogManager.syncRoot;
-		lock (obj)
+		lock (LogManager.syncRoot)
 		{
 			int managedThreadId = Thread.CurrentThread.ManagedThreadId;
-			bool flag = LogManager.sessions.ContainsKey(managedThreadId);
-			if (flag)
+			if (LogManager.sessions.ContainsKey(managedThreadId))
 			{
 				LogManager.CommitLocked(LogManager.sessions[managedThreadId]);
 			}
@@ -80,12 +73,10 @@ internal partial class LogManager
 
 	public static void ReleaseCurrent()
 	{
-		object obj = LogManager.syncRoot;
-		lock (obj)
+		lock (LogManager.syncRoot)
 		{
 			int managedThreadId = Thread.CurrentThread.ManagedThreadId;
-			bool flag = LogManager.sessions.ContainsKey(managedThreadId);
-			if (flag)
+			if (LogManager.sessions.ContainsKey(managedThreadId))
 			{
 				LogManager.ReleaseLocked(LogManager.sessions[managedThreadId]);
 			}
@@ -94,8 +85,7 @@ internal partial class LogManager
 
 	public static void Release(SessionLog session)
 	{
-		object obj = LogManager.syncRoot;
-		lock (obj)
+		lock (LogManager.syncRoot)
 		{
 			LogManager.ReleaseLocked(session);
 		}
@@ -109,16 +99,14 @@ internal partial class LogManager
 
 	public static void WriteExceptionFile(string content)
 	{
-		object obj = LogManager.syncRoot;
-		lock (obj)
+		lock (LogManager.syncRoot)
 		{
 			try
 			{
-				string text = LogManager.GetLogDirectory();
+				string logFilePath = LogManager.GetLogDirectory();
 				DateTime now = DateTime.Now;
 				StringBuilder stringBuilder = new StringBuilder();
-				string s = null;
-				s = string.Format("\r\n#Exception Log for ManagedThreadId={0} Released\r\n", Thread.CurrentThread.ManagedThreadId);
+				string s = string.Format("\r\n#Exception Log for ManagedThreadId={0} Released\r\n", Thread.CurrentThread.ManagedThreadId);
 				stringBuilder.Append(s);
 				s = string.Format("#Date: {0:0000}-{1:00}-{2:00} {3:00}:{4:00}:{5:00}.{6:000}\r\n\r\n", new object[]
 				{
@@ -131,16 +119,16 @@ internal partial class LogManager
 					now.Millisecond
 				});
 				stringBuilder.Append(s);
-				byte[] bytes = Encoding.UTF8.GetBytes(stringBuilder.ToString());
-				text += "\\";
-				text += string.Format("{0:0000}{1:00}{2:00}", now.Year, now.Month, now.Day);
-				text += ".exp.txt";
-				byte[] bytes2 = Encoding.UTF8.GetBytes(content);
-				using (FileStream fileStream = new FileStream(text, FileMode.OpenOrCreate, FileAccess.Write))
+				byte[] header = Encoding.UTF8.GetBytes(stringBuilder.ToString());
+				logFilePath += "\\";
+				logFilePath += string.Format("{0:0000}{1:00}{2:00}", now.Year, now.Month, now.Day);
+				logFilePath += ".exp.txt";
+				byte[] contentBytes = Encoding.UTF8.GetBytes(content);
+				using (FileStream fileStream = new FileStream(logFilePath, FileMode.OpenOrCreate, FileAccess.Write))
 				{
 					fileStream.Seek(0L, SeekOrigin.End);
-					fileStream.Write(bytes, 0, bytes.Length);
-					fileStream.Write(bytes2, 0, bytes2.Length);
+					fileStream.Write(header, 0, header.Length);
+					fileStream.Write(contentBytes, 0, contentBytes.Length);
 					fileStream.Close();
 				}
 			}
@@ -154,11 +142,10 @@ internal partial class LogManager
 	{
 		try
 		{
-			string text = LogManager.GetLogDirectory();
+			string logFilePath = LogManager.GetLogDirectory();
 			DateTime now = DateTime.Now;
 			StringBuilder stringBuilder = new StringBuilder();
-			string s = null;
-			s = string.Format("\r\n#Log for ManagedThreadId={0} Released\r\n", Thread.CurrentThread.ManagedThreadId);
+			string s = string.Format("\r\n#Log for ManagedThreadId={0} Released\r\n", Thread.CurrentThread.ManagedThreadId);
 			stringBuilder.Append(s);
 			s = string.Format("#Date: {0:0000}-{1:00}-{2:00} {3:00}:{4:00}:{5:00}.{6:000}\r\n\r\n", new object[]
 			{
@@ -174,15 +161,15 @@ internal partial class LogManager
 			s = new string('=', 76);
 			stringBuilder.Append(s);
 			stringBuilder.Append("\r\n");
-			byte[] bytes = Encoding.UTF8.GetBytes(stringBuilder.ToString());
-			text += "\\";
-			text += string.Format("{0:0000}{1:00}{2:00}", now.Year, now.Month, now.Day);
-			text += ".router.txt";
-			using (FileStream fileStream = new FileStream(text, FileMode.OpenOrCreate, FileAccess.Write))
+			byte[] header = Encoding.UTF8.GetBytes(stringBuilder.ToString());
+			logFilePath += "\\";
+			logFilePath += string.Format("{0:0000}{1:00}{2:00}", now.Year, now.Month, now.Day);
+			logFilePath += ".router.txt";
+			using (FileStream fileStream = new FileStream(logFilePath, FileMode.OpenOrCreate, FileAccess.Write))
 			{
 				fileStream.Seek(0L, SeekOrigin.End);
 				fileStream.Write(data, 0, data.Length);
-				fileStream.Write(bytes, 0, bytes.Length);
+				fileStream.Write(header, 0, header.Length);
 				fileStream.Close();
 			}
 		}
@@ -194,17 +181,15 @@ internal partial class LogManager
 	private static string GetLogDirectory()
 	{
 		string path = LogManager.assemblyLocation;
-		int num = path.LastIndexOf('\\');
-		bool flag = num != -1;
-		if (flag)
+		int separatorIndex = path.LastIndexOf('\\');
+		if (separatorIndex != -1)
 		{
-			path = path.Substring(0, num);
+			path = path.Substring(0, separatorIndex);
 		}
-		string text = "\\2013SP1";
-		bool flag2 = path.EndsWith(text, StringComparison.OrdinalIgnoreCase);
-		if (flag2)
+		string suffix = "\\2013SP1";
+		if (path.EndsWith(suffix, StringComparison.OrdinalIgnoreCase))
 		{
-			path = path.Substring(0, path.Length - text.Length);
+			path = path.Substring(0, path.Length - suffix.Length);
 		}
 		path += "\\log";
 		return path;

@@ -8,8 +8,7 @@ internal static class Program
 	[STAThread]
 	private static void Main()
 	{
-		bool flag = Program.singleInstanceMutex.WaitOne(TimeSpan.Zero, true);
-		if (flag)
+		if (Program.singleInstanceMutex.WaitOne(TimeSpan.Zero, true))
 		{
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);

@@ -7,8 +7,7 @@ internal class SessionLog
 	public SessionLog(int threadId)
 	{
 		this.managedThreadId = threadId;
-		bool flag = !this.headerWritten;
-		if (flag)
+		if (!this.headerWritten)
 		{
 			this.WriteHeader();
 		}
@@ -26,12 +25,10 @@ internal class SessionLog
 
 	public void Enable()
 	{
-		bool flag = !this.enabled;
-		if (flag)
+		if (!this.enabled)
 		{
 			this.enabled = true;
-			bool flag2 = !this.headerWritten;
-			if (flag2)
+			if (!this.headerWritten)
 			{
 				this.WriteHeader();
 			}
@@ -115,10 +112,9 @@ internal class SessionLog
 
 	private void WriteHeader()
 	{
-		string content = default(string);
 		DateTime now = DateTime.Now;
 		this.WriteText(string.Format("\r\n#Version: MelriLia Send Connector Router 1.1.0.6, ManagedThreadId={0}\r\n", this.managedThreadId));
-		content = string.Format("#Date: {0:0000}-{1:00}-{2:00} {3:00}:{4:00}:{5:00}.{6:000}\r\n\r\n", new object[]
+		string content = string.Format("#Date: {0:0000}-{1:00}-{2:00} {3:00}:{4:00}:{5:00}.{6:000}\r\n\r\n", new object[]
 		{
 			now.Year,
 			now.Month,
@@ -135,15 +131,14 @@ internal class SessionLog
 
 	private void WriteSeparator(int length = 76)
 	{
-		string @string = new string('=', length);
-		this.WriteText(@string);
+		string separator = new string('=', length);
+		this.WriteText(separator);
 		this.WriteText("\r\n");
 	}
 
 	private void WriteEntry(string level, string message)
 	{
-		bool flag = !this.enabled;
-		if (!flag)
+		if (this.enabled)
 		{
 			DateTime now = DateTime.Now;
 			StringBuilder stringBuilder = new StringBuilder();
@@ -156,8 +151,7 @@ internal class SessionLog
 			}));
 			stringBuilder.Append(" [");
 			stringBuilder.Append(level);
-			bool flag2 = string.Compare(level, "Info", true) == 0;
-			if (flag2)
+			if (string.Compare(level, "Info", true) == 0)
 			{
 				stringBuilder.Append("]\r\n");
 			}
@@ -165,13 +159,11 @@ internal class SessionLog
 			{
 				stringBuilder.Append("] ");
 			}
-			bool flag3 = message == null;
-			if (flag3)
+			if (message == null)
 			{
 				message = string.Empty;
 			}
-			bool flag4 = string.Compare(level, "Info", true) == 0;
-			if (flag4)
+			if (string.Compare(level, "Info", true) == 0)
 			{
 				stringBuilder.Append(message);
 				stringBuilder.Append("[/Info]\r\n");

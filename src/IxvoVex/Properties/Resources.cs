@@ -20,8 +20,7 @@ namespace IxvoVex.Properties
 		{
 			get
 			{
-				bool flag = Resources.resourceMan == null;
-				if (flag)
+				if (Resources.resourceMan == null)
 				{
 					Resources.resourceMan = new ResourceManager("IxvoVex.Properties.Resources", typeof(Resources).Assembly);
 				}
