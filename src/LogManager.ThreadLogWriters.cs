@@ -26,9 +26,7 @@ partial class LogManager
         {
             // The lock keeps two threads from adding to or removing from the dictionary at the
             // same moment.
-            object gate = mObject;
-            Monitor.Enter(gate);
-            try
+            lock (mObject)
             {
                 // ログ出力用のオブジェクトを作成して、使える状態にしておく
                 int threadId = Thread.CurrentThread.ManagedThreadId;
@@ -45,7 +43,6 @@ partial class LogManager
                 }
                 return logger;
             }
-            finally { Monitor.Exit(gate); }
         }
     }
 
@@ -53,13 +50,10 @@ partial class LogManager
 
     public static void SaveLog(ThreadLogWriter logger)
     {
-        object gate = mObject;
-        Monitor.Enter(gate);
-        try
+        lock (mObject)
         {
             SaveLog_(logger);
         }
-        finally { Monitor.Exit(gate); }
     }
 
     /// <summary>
@@ -75,9 +69,7 @@ partial class LogManager
 
     public static void FlushCurrentThread()
     {
-        object gate = mObject;
-        Monitor.Enter(gate);
-        try
+        lock (mObject)
         {
             // A thread with no writer does nothing here, so flushing twice is harmless.
             int threadId = Thread.CurrentThread.ManagedThreadId;
@@ -86,14 +78,11 @@ partial class LogManager
                 SaveLog_(mLoggebleList[threadId]);
             }
         }
-        finally { Monitor.Exit(gate); }
     }
 
     public static void DiscardCurrentThread()
     {
-        object gate = mObject;
-        Monitor.Enter(gate);
-        try
+        lock (mObject)
         {
             int threadId = Thread.CurrentThread.ManagedThreadId;
             if (mLoggebleList.ContainsKey(threadId))
@@ -101,18 +90,14 @@ partial class LogManager
                 DiscardLog_(mLoggebleList[threadId]);
             }
         }
-        finally { Monitor.Exit(gate); }
     }
 
     public static void DiscardLog(ThreadLogWriter logger)
     {
-        object gate = mObject;
-        Monitor.Enter(gate);
-        try
+        lock (mObject)
         {
             DiscardLog_(logger);
         }
-        finally { Monitor.Exit(gate); }
     }
 
     private static void DiscardLog_(ThreadLogWriter logger)
@@ -127,45 +112,45 @@ partial class LogManager
     /// </summary>
     public static void AppendToFile(String msg)
     {
-        object gate = mObject;
-        Monitor.Enter(gate);
-        try
+        lock (mObject)
         {
-            string logFilePath = GetLogFilePath();
-            logFilePath += "temp.txt";
-
-            DateTime nowDateTime = DateTime.Now;
-            logFilePath += String.Format("{0:d4}{1:d2}{2:d2}", nowDateTime.Year, nowDateTime.Month, nowDateTime.Day);
-            logFilePath += ".log";
-
-            StringBuilder strHeader = new StringBuilder();
-            strHeader.Append(String.Format("====== THREAD ID: {0}", Thread.CurrentThread.ManagedThreadId));
-            string date = String.Format("\r\n=== {0}/{1}/{2} {3}:{4}:{5}-{6}", new object[]{
-            nowDateTime.Year,
-            nowDateTime.Month,
-            nowDateTime.Day,
-            nowDateTime.Hour,
-            nowDateTime.Minute,
-            nowDateTime.Second,
-            nowDateTime.Millisecond});
-            strHeader.Append(date);
-            Byte[] header = System.Text.Encoding.UTF8.GetBytes(strHeader.ToString());
-            Byte[] msgData = System.Text.Encoding.UTF8.GetBytes(msg);
-            // OpenOrCreate followed by Seek to End appends, and the lock keeps entries from
-            // different threads apart within this process.
-            using (FileStream fileStream = new FileStream(logFilePath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write))
+            try
             {
-                fileStream.Seek(0, System.IO.SeekOrigin.End);
-                // オープンからクローズまでをひとまとまりにする
-                fileStream.Write(header, 0, header.Length);
-                fileStream.Write(msgData, 0, msgData.Length);
-                fileStream.Close();
+                string logFilePath = GetLogFilePath();
+                logFilePath += "temp.txt";
+
+                DateTime nowDateTime = DateTime.Now;
+                logFilePath += String.Format("{0:d4}{1:d2}{2:d2}", nowDateTime.Year, nowDateTime.Month, nowDateTime.Day);
+                logFilePath += ".log";
+
+                StringBuilder strHeader = new StringBuilder();
+                strHeader.Append(String.Format("====== THREAD ID: {0}", Thread.CurrentThread.ManagedThreadId));
+                string date = String.Format("\r\n=== {0}/{1}/{2} {3}:{4}:{5}-{6}", new object[]{
+                nowDateTime.Year,
+                nowDateTime.Month,
+                nowDateTime.Day,
+                nowDateTime.Hour,
+                nowDateTime.Minute,
+                nowDateTime.Second,
+                nowDateTime.Millisecond});
+                strHeader.Append(date);
+                Byte[] header = System.Text.Encoding.UTF8.GetBytes(strHeader.ToString());
+                Byte[] msgData = System.Text.Encoding.UTF8.GetBytes(msg);
+                // OpenOrCreate followed by Seek to End appends, and the lock keeps entries from
+                // different threads apart within this process.
+                using (FileStream fileStream = new FileStream(logFilePath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write))
+                {
+                    fileStream.Seek(0, System.IO.SeekOrigin.End);
+                    // オープンからクローズまでをひとまとまりにする
+                    fileStream.Write(header, 0, header.Length);
+                    fileStream.Write(msgData, 0, msgData.Length);
+                    fileStream.Close();
+                }
+            }
+            catch
+            {
             }
         }
-        catch
-        {
-        }
-        finally { Monitor.Exit(gate); }
     }
 
     /// <summary>

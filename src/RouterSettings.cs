@@ -35,9 +35,7 @@ class RouterSettings
     {
         if (mInstance == null)
         {
-            object gate = mObject;
-            System.Threading.Monitor.Enter(gate);
-            try
+            lock (mObject)
             {
                 if (mInstance == null)
                 {
@@ -45,7 +43,6 @@ class RouterSettings
                     mInstance.LoadConfig();
                 }
             }
-            finally { System.Threading.Monitor.Exit(gate); }
         }
         return mInstance;
     }
@@ -149,26 +146,20 @@ class RouterSettings
     /// </summary>
     public String GetLicenseCode()
     {
-        object gate = mObject;
-        System.Threading.Monitor.Enter(gate);
-        try
+        lock (mObject)
         {
             CheckConfig();
             return mConfig.LicenseCode;
         }
-        finally { System.Threading.Monitor.Exit(gate); }
     }
 
     public RouterLogLevel GetLogLevel()
     {
-        object gate = mObject;
-        System.Threading.Monitor.Enter(gate);
-        try
+        lock (mObject)
         {
             CheckConfig();
             return mConfig.LogLevel;
         }
-        finally { System.Threading.Monitor.Exit(gate); }
     }
 
 
