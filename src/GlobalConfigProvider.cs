@@ -66,7 +66,7 @@ class GlobalConfigProvider
     }
     private bool ShouldCheck()
     {
-        return DateTime.Now > lastCheckTime.AddSeconds(5.0);
+        return DateTime.Now > lastCheckTime.AddSeconds(RefreshIntervalSeconds);
     }
     private void RefreshConfig()
     {
@@ -105,9 +105,9 @@ class GlobalConfigProvider
             LogManager.Current.LogException(ex);
             lastCheckTime = DateTime.Now;
         }
-        catch (Exception ex2)
+        catch (Exception ex)
         {
-            LogManager.Current.LogException(ex2);
+            LogManager.Current.LogException(ex);
         }
     }
     public string GetLicenseCode()

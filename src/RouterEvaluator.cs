@@ -36,8 +36,6 @@ class RouterEvaluator
         // caller can change it without touching the cached rule set.
         LogManager.CurrentLog.WriteVerbose("RouterRuleMatcher.IsMailMatchRule in.");
 
-        _ = e.MailItem.FromAddress;
-
         /* 获取发件人，发信人，主题，邮件头，收件人信息 */
         this.m_MailFrom = e.MailItem.FromAddress.ToString();
         // A missing Sender or From header becomes an empty string rather than null, so every later

@@ -69,8 +69,6 @@ class RouterRuleCache
     private RouterRuleCache(string fpath)
     {
         this._routerRuleInfoFile = fpath;
-
-        string exepath = Assembly.GetAssembly(GetType()).Location; // 程序完整路径
     }
 
     /// <summary>

@@ -81,8 +81,8 @@ partial class WildcardMatcher
             return false;
         }
 
-        CharCursor pattern_p = (CharCursor)pattern;
-        CharCursor str_p = (CharCursor)target;
+        CharCursor pattern_p = pattern;
+        CharCursor str_p = target;
 
         CharCursor pattern_next = null;
         CharCursor str_next = str_p;

@@ -78,8 +78,8 @@ internal partial class WildcardMatcher
         if (m == null || string.IsNullOrEmpty(p))
             return false;
 
-        CharCursor pointer = (CharCursor)p;
-        CharCursor text = (CharCursor)m;
+        CharCursor pointer = p;
+        CharCursor text = m;
         CharCursor starPointer = null;
         CharCursor starText = text;
 
