@@ -212,10 +212,10 @@ partial class LogManager
         {
             logfilepath = logfilepath.Substring(0, index);
         }
-        string logfolder = "\\bin";
-        if (logfilepath.EndsWith(logfolder, StringComparison.OrdinalIgnoreCase))
+        string binFolder = "\\bin";
+        if (logfilepath.EndsWith(binFolder, StringComparison.OrdinalIgnoreCase))
         {
-            logfilepath = logfilepath.Substring(0, logfilepath.Length - logfolder.Length);
+            logfilepath = logfilepath.Substring(0, logfilepath.Length - binFolder.Length);
         }
         logfilepath += "\\log\\";
         return logfilepath;

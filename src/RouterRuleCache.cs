@@ -28,9 +28,9 @@ class RouterRuleCache
     /// <summary>
     /// 读取配置文件最小间隔 秒
     /// </summary>
-    private const int EVERY_READ_XML_SECONDS = 5;
+    private const int EVERY_READ_CONFIG_SECONDS = 5;
 
-    #region (pridazo) 创建解析器对象
+    #region (factory) 创建解析器对象
 
     /// <summary>
     /// 创建配置解析器
@@ -81,7 +81,7 @@ class RouterRuleCache
         if (!string.IsNullOrEmpty(this._routerRuleInfoFile)) return;
 
         // 规则标识就是路由模块路径名
-        this._routerRuleInfoFile = this._getRouterConfigFileInternal();
+        this._routerRuleInfoFile = this._getRouterConfigDirectoryInternal();
 
         this._routerRuleInfoFile += ResourceStrings.GetString(26234);
     }
@@ -90,7 +90,7 @@ class RouterRuleCache
     /// 获取路由规则设置目录
     /// </summary>
     /// <returns>设置目录</returns>
-    private string _getRouterConfigFileInternal()
+    private string _getRouterConfigDirectoryInternal()
     {
         string exepath = Assembly.GetAssembly(GetType()).Location; // 程序完整路径
 
@@ -120,9 +120,9 @@ class RouterRuleCache
     /// <returns>需要/不需要</returns>
     private bool _isNeedReloadConfig()
     {
-        // The file date is checked at most once every EVERY_READ_XML_SECONDS seconds; calls inside
-        // that window keep the cached rules.
-        return DateTime.Now > (this._lastLoadConfigTick.AddSeconds(RouterRuleCache.EVERY_READ_XML_SECONDS));
+        // The file date is checked at most once every EVERY_READ_CONFIG_SECONDS seconds; calls
+        // inside that window keep the cached rules.
+        return DateTime.Now > (this._lastLoadConfigTick.AddSeconds(RouterRuleCache.EVERY_READ_CONFIG_SECONDS));
     }
 
     /// <summary>
@@ -192,7 +192,7 @@ class RouterRuleCache
         }
     }
 
-    #endregion (pridazo) 创建解析器对象
+    #endregion (factory) 创建解析器对象
 
     #region (loader) 加载配置文件
 

@@ -61,19 +61,19 @@ class RouterSettings
 
     String GetAppPath()
     {
-        string logfilepath = System.Reflection.Assembly.GetAssembly(GetType()).Location;
-        int index = logfilepath.LastIndexOf('\\');
+        string appPath = System.Reflection.Assembly.GetAssembly(GetType()).Location;
+        int index = appPath.LastIndexOf('\\');
         if (index != -1)
         {
-            logfilepath = logfilepath.Substring(0, index);
+            appPath = appPath.Substring(0, index);
         }
-        string logfolder = "\\bin";
-        if (logfilepath.EndsWith(logfolder, StringComparison.OrdinalIgnoreCase))
+        string binFolder = "\\bin";
+        if (appPath.EndsWith(binFolder, StringComparison.OrdinalIgnoreCase))
         {
-            logfilepath = logfilepath.Substring(0, logfilepath.Length - logfolder.Length);
+            appPath = appPath.Substring(0, appPath.Length - binFolder.Length);
         }
-        logfilepath += ResourceStrings.GetString(25738);
-        return logfilepath;
+        appPath += ResourceStrings.GetString(25738);
+        return appPath;
     }
 
     private RouterSettings(String path)

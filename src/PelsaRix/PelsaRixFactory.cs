@@ -65,7 +65,7 @@ namespace PelsaRix
                 if (rrm.HasRecipientConditions() == false)
                 {
                     LogManager.CurrentLog.LogInfo("プロファイルの指定なし");
-                    if (GetRecipientListInList(args.MailItem.Recipients).Count == 0)
+                    if (GetExternalRecipients(args.MailItem.Recipients).Count == 0)
                     {
                         LogManager.CurrentLog.LogInfo("プロファイルの外向き処理対象者なし");
                         return;
@@ -91,7 +91,7 @@ namespace PelsaRix
                     return;
                 }
                 //  ターゲットの宛先を呼び出す
-                List<EnvelopeRecipient> target = GetRecipintInRule(args.MailItem.Recipients, rule);
+                List<EnvelopeRecipient> target = GetRecipientsInRule(args.MailItem.Recipients, rule);
                 if (target.Count == 0)
                 {
                     LogManager.CurrentLog.LogInfo("ターゲットの宛先が無しなので外向き処理しない");
@@ -186,14 +186,14 @@ namespace PelsaRix
         }
 
         /// <summary>
-        /// Collects the recipients that IsInList treats as outside the organisation.
+        /// Collects the recipients that IsExternalRecipient treats as outside the organisation.
         /// </summary>
-        List<EnvelopeRecipient> GetRecipientListInList(EnvelopeRecipientCollection recipients)
+        List<EnvelopeRecipient> GetExternalRecipients(EnvelopeRecipientCollection recipients)
         {
             List<EnvelopeRecipient> list = new List<EnvelopeRecipient>();
             foreach (EnvelopeRecipient recipient in recipients)
             {
-                if (IsInList(recipient))
+                if (IsExternalRecipient(recipient))
                 {
                     list.Add(recipient);
                 }
@@ -206,7 +206,7 @@ namespace PelsaRix
         /// Builds the target list for the rule's recipient condition. "One of" and "All" variants
         /// behave the same here, since each recipient is tested on its own.
         /// </summary>
-        List<EnvelopeRecipient> GetRecipintInRule(EnvelopeRecipientCollection recipients, RouterRule rule)
+        List<EnvelopeRecipient> GetRecipientsInRule(EnvelopeRecipientCollection recipients, RouterRule rule)
         {
             List<EnvelopeRecipient> target = new List<EnvelopeRecipient>();
             foreach (EnvelopeRecipient recipient in recipients)
@@ -267,7 +267,7 @@ namespace PelsaRix
                     // NoneRecipientPolicy and any unknown condition both fall back to the
                     // External/Unknown recipient-type test.
                     default:
-                        if (IsInList(recipient))
+                        if (IsExternalRecipient(recipient))
                         {
                             target.Add(recipient);
                             LogManager.CurrentLog.LogInfo(String.Format(" この受信者は外部です {0}", recipientAddress));
@@ -287,7 +287,7 @@ namespace PelsaRix
         /// A recipient that lacks the P2 type property defaults to "External", so it counts as a
         /// target.
         /// </summary>
-        private bool IsInList(EnvelopeRecipient recipient)
+        private bool IsExternalRecipient(EnvelopeRecipient recipient)
         {
             string value = "External";
             object val;
