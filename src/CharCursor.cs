@@ -31,12 +31,11 @@ internal class CharCursor
 	}
 	public static CharCursor operator +(CharCursor p, int offset)
 	{
-		CharCursor cursor = new CharCursor()
+		return new CharCursor()
 		{
 			text = p.text,
 			position = p.position + offset
 		};
-		return cursor;
 	}
 	public static CharCursor operator ++(CharCursor p)
 	{
